@@ -17,7 +17,7 @@ using QuietToilet.Core;
 namespace QuietToilet
 {
     [BepInPlugin(Guid, "Quiet Toilet", Version)]
-    [BepInDependency("com.dev.lorrinex.exiledtoolkit", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(OptionalLive.ToolkitGuid, BepInDependency.DependencyFlags.SoftDependency)]
     public sealed class Plugin : BasePlugin
     {
         private const string Guid = "com.dev.lorrinex.quiettoilet";
@@ -26,8 +26,7 @@ namespace QuietToilet
         public override void Load()
         {
             if (!OptionalLive.IsToolkitInstalled)
-                Log.LogInfo("Exiled's Toolkit is not installed, so settings are read once at start. "
-                    + "Install Toolkit 0.4.0 or newer to change settings in game without a restart.");
+                Log.LogInfo(OptionalLive.MissingNote);
 
             // When the file is missing, writtenBy stays null and NeedsToiletUseSound returns
             // false, so a fresh config keeps the default ExtraEventPaths unchanged.
