@@ -48,7 +48,8 @@ public static class Host
                         LoadTables(words[1]);
                         break;
                     case "wait":
-                        for (var elapsed = 0f; elapsed < float.Parse(words[1], CultureInfo.InvariantCulture); elapsed += FrameSeconds)
+                        var seconds = float.Parse(words[1], CultureInfo.InvariantCulture);
+                        for (var elapsed = 0f; elapsed < seconds; elapsed += FrameSeconds)
                             Engine.RunFrame(FrameSeconds);
                         break;
                     case "play":
