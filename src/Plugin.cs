@@ -51,7 +51,7 @@ namespace QuietToilet
                 + "事件路径中含有以下任一词语的声音，无论在哪里播放都会被静音。多个词语用英文逗号分隔。");
 
             // The default already holds ToiletUseSound, so new files need no upgrade step.
-            var extraPaths = Config.Bind("Mute", "ExtraEventPaths", "event:/Model/Human/zuoxiajiukaishi",
+            var extraPaths = Config.Bind("Mute", "ExtraEventPaths", ConfigUpgrade.ToiletUseSound,
                 "Exact sound event paths to mute as well, separated by commas. "
                 + "To find a path, set LogSoundsHeard to true, play the sound in game, "
                 + "then copy its path (it starts with event:/) from BepInEx/quiet-toilet.log.\n"
