@@ -86,7 +86,7 @@ internal static class SoundGate
         {
             // A failed lookup becomes an exception, so it lands in the same catch and log line as
             // a failed patch. One failing target does not stop the rest.
-            var original = (parameters == null ? AccessTools.Method(owner, target) : AccessTools.Method(owner, target, parameters))
+            var original = AccessTools.Method(owner, target, parameters)
                 ?? throw new MissingMethodException(owner.Name, target);
             harmony.Patch(original, prefix: Hook(skipIfMuted), postfix: Hook(keepMuted));
             _log($"hooked {owner.Name}.{target}");
